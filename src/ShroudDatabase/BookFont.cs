@@ -1,0 +1,11 @@
+namespace ShroudDatabase
+{
+	/// <summary>
+	/// Default is 0.
+	/// </summary>
+	public enum BookFont
+	{
+		Default,
+		Runic
+	}
+}

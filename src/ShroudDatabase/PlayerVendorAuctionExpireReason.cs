@@ -1,0 +1,10 @@
+namespace ShroudDatabase
+{
+	public enum PlayerVendorAuctionExpireReason
+	{
+		None,
+		MoveToStorage,
+		VendorPickedUp,
+		Banned
+	}
+}
