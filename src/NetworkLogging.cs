@@ -199,6 +199,12 @@ class NetworkLogging : MonoBehaviour, LoggingClientInterface_client.IEvent, Logg
     {
         // Resolved once at start. The port 5057 matches the default in ResolveHostWithPort.
         _serverAddress = ResolveHost(kDefaultAddress) + ":5057";
+        // The setting LOGGING_SERVER ("host[:port]") names another server.
+        string loggingServer = Environment.GetEnvironmentVariable("LOGGING_SERVER");
+        if (!string.IsNullOrEmpty(loggingServer))
+        {
+            _serverAddress = ResolveHostWithPort(loggingServer);
+        }
         _peer = new PhotonPeer(this, ConnectionProtocol.Udp);
         _peer.DisconnectTimeout = 30000;
         _peer.SentCountAllowance = 15;
@@ -208,6 +214,7 @@ class NetworkLogging : MonoBehaviour, LoggingClientInterface_client.IEvent, Logg
         ServerMessages = new Quavolia.Common.Network.JSONPropertyBag();
         InternetRadioURLs = new Quavolia.Common.Network.JSONPropertyBag();
         Application.logMessageReceived += LogCallbackThreaded;
+        GameLoggingManager.NetworkLogging = this;
 
         LogSystemInfo();
         string initialMsg = string.Format("{0}, LocalTime={1}, Patch={2}", BuildLabelUI.LabelText, System.DateTime.Now, "quiltopolis.4");
@@ -314,6 +321,10 @@ class NetworkLogging : MonoBehaviour, LoggingClientInterface_client.IEvent, Logg
 
     protected void OnDestroy()
     {
+        if (GameLoggingManager.NetworkLogging == this)
+        {
+            GameLoggingManager.NetworkLogging = null;
+        }
         if ((_peer != null) && (_peer.PeerState != PeerStateValue.Disconnected))
         {
             _peer.StopThread();

@@ -613,6 +613,26 @@ namespace Quavolia.Common.Network
 		}
 
 		public Guid GetValueAsGuid(string key) { Guid value; this.TryGetValueAsGuid(key, out value); return value; }
+
+		public bool TryGetValueAsGuid(string key, out Guid value)
+		{
+			object v;
+			if (TryGetValue(key, out v) && v != null)
+			{
+				if (v is string)
+				{
+					return Guid.TryParse((string)v, out value);
+				}
+				else if (v is Guid)
+				{
+					value = (Guid)v;
+					return true;
+				}
+			}
+			value = Guid.Empty;
+			return false;
+		}
+
 		public string[] GetValueAsStringArray(string key) { string[] value; this.TryGetValueAsStringArray(key, out value); return value; }
 
 		public bool TryGetValueAsStringArray(string key, out string[] value)
