@@ -243,9 +243,9 @@ class NetworkLogging : MonoBehaviour, LoggingClientInterface_client.IEvent, Logg
             {
                 condition = condition + " " + stackTrace;
             }
-            // CRLF becomes tab, so a message plus stack trace stays on one line. Duplicate
-            // checking happens after this, on the joined text.
-            condition = condition.Replace("\r\n", "\t");
+            // Line breaks (CRLF or LF) become tabs, so a message plus stack trace stays on one
+            // line. Duplicate checking happens after this, on the joined text.
+            condition = condition.Replace("\r\n", "\t").Replace('\n', '\t');
             if (condition == _prevCondition)
             {
                 return;

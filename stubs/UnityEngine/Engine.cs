@@ -69,7 +69,7 @@ namespace UnityEngine
 
         public static string processorType
         {
-            get { return ReadProcValue("/proc/cpuinfo", "model name") ?? string.Empty; }
+            get { return ReadProcValue("/proc/cpuinfo", "model name") ?? System.Runtime.InteropServices.RuntimeInformation.ProcessArchitecture.ToString(); }
         }
 
         /// <summary>
