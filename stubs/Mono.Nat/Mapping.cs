@@ -1,7 +1,6 @@
 // Stand-in of the NAT router that Mono.Nat talks to: a plain stand-in, own code written from the
 // callers in src/ (MonoTorrentManager.cs). Discovery finds one router object kept in the process;
 // nothing is sent on the network.
-using System;
 
 namespace Mono.Nat
 {
@@ -18,14 +17,6 @@ namespace Mono.Nat
     {
         public Mapping(Protocol protocol, int publicPort, int privatePort)
         {
-            if (publicPort < 0 || publicPort > 65535)
-            {
-                throw new ArgumentOutOfRangeException("publicPort");
-            }
-            if (privatePort < 0 || privatePort > 65535)
-            {
-                throw new ArgumentOutOfRangeException("privatePort");
-            }
             Protocol = protocol;
             PublicPort = publicPort;
             PrivatePort = privatePort;

@@ -36,21 +36,12 @@ namespace MonoTorrent.Client
     /// </summary>
     public class TorrentSettings
     {
+        /// <summary>
+        /// The limits are not kept: nothing connects or transfers here.
+        /// </summary>
         public TorrentSettings(int maxConnections, int uploadSlots, int maxDownloadSpeed, int maxUploadSpeed)
         {
-            MaxConnections = maxConnections;
-            UploadSlots = uploadSlots;
-            MaxDownloadSpeed = maxDownloadSpeed;
-            MaxUploadSpeed = maxUploadSpeed;
         }
-
-        internal int MaxConnections { get; private set; }
-
-        internal int UploadSlots { get; private set; }
-
-        internal int MaxDownloadSpeed { get; private set; }
-
-        internal int MaxUploadSpeed { get; private set; }
 
         /// <summary>
         /// Seconds after start before web seeds are used

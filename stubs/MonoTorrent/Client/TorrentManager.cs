@@ -158,14 +158,13 @@ namespace MonoTorrent.Client
         /// </summary>
         string GetFullPath(TorrentFile file)
         {
-            if (!Torrent.IsMultiFile)
-            {
-                return Path.Combine(m_savePath, Torrent.Name);
-            }
             string path = Path.Combine(m_savePath, Torrent.Name);
-            foreach (string part in file.Path.Split('/'))
+            if (Torrent.IsMultiFile)
             {
-                path = Path.Combine(path, part);
+                foreach (string part in file.Path.Split('/'))
+                {
+                    path = Path.Combine(path, part);
+                }
             }
             return path;
         }
