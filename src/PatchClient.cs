@@ -20,7 +20,13 @@ class PatchClient : MonoBehaviour
 
     void Awake()
     {
-        string torrentFile = Path.GetFullPath(Environment.GetCommandLineArgs().First(arg => arg.EndsWith(".torrent")));
+        string torrentFile = Environment.GetCommandLineArgs().FirstOrDefault(arg => arg.EndsWith(".torrent"));
+        if (torrentFile == null)
+        {
+            PortDebug.LogError("PatchClient: no .torrent given. Usage: Player [-seconds N] PatchClient path/to/patch.torrent");
+            return;
+        }
+        torrentFile = Path.GetFullPath(torrentFile);
         string torrentsPath = Path.GetDirectoryName(torrentFile);
 
         _torrentManager = new MonoTorrentManager(new PatchClientPreferences());
@@ -30,12 +36,13 @@ class PatchClient : MonoBehaviour
         if (!_torrentManager.AddTorrent(torrentFile))
         {
             PortDebug.LogError("Patch torrent could not be added: " + torrentFile);
+            _done = true;
         }
     }
 
     void Update()
     {
-        if (_done)
+        if (_torrentManager == null || _done)
         {
             return;
         }
@@ -54,6 +61,9 @@ class PatchClient : MonoBehaviour
 
     void OnDestroy()
     {
-        _torrentManager.Shutdown();
+        if (_torrentManager != null)
+        {
+            _torrentManager.Shutdown();
+        }
     }
 }

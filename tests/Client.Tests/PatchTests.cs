@@ -65,10 +65,11 @@ namespace Client.Tests
             return manager;
         }
 
-        [Fact]
-        public void PlayerRunsPatchClientToSeedingAndSavesTheDhtNodes()
+        /// <summary>
+        /// Runs the player with PatchClient and the .torrent for a second; returns what it printed.
+        /// </summary>
+        static string RunPlayer(string torrent)
         {
-            string torrent = MakeTorrent("patch.bin", 40000, true);
             string bin = Path.GetDirectoryName(new Uri(typeof(PatchTests).Assembly.CodeBase).LocalPath);
             ProcessStartInfo start = new ProcessStartInfo("mono", string.Format("\"{0}\" PatchClient \"{1}\" -seconds 1", Path.Combine(bin, "Player.exe"), torrent));
             start.UseShellExecute = false;
@@ -78,12 +79,23 @@ namespace Client.Tests
             {
                 string output = player.StandardOutput.ReadToEnd();
                 player.WaitForExit();
-
                 Assert.Equal(0, player.ExitCode);
-                Assert.Contains("Patch download size: 40000 bytes", output);
-                Assert.Contains("Patch download done: 100 %", output);
-                Assert.True(File.Exists(Path.Combine(this.folder, "dht.nodes")));
+                return output;
             }
+        }
+
+        [Fact]
+        public void PlayerRunsPatchClientToSeedingAndSavesTheDhtNodes()
+        {
+            string output = RunPlayer(MakeTorrent("patch.bin", 40000, true));
+            Assert.Contains("Patch download size: 40000 bytes", output);
+            Assert.Contains("Patch download done: 100 %", output);
+            Assert.True(File.Exists(Path.Combine(this.folder, "dht.nodes")));
+
+            File.WriteAllText(Path.Combine(this.folder, "bad.torrent"), "not bencode");
+            output = RunPlayer(Path.Combine(this.folder, "bad.torrent"));
+            Assert.Contains("Patch torrent could not be added", output);
+            Assert.DoesNotContain("done", output);
         }
 
         [Fact]
