@@ -45,9 +45,8 @@ internal class MonoTorrentManager
 	public TorrentManager WatchedTorrent
 	{
 		get{ return m_watchedTorrent; }
-		// The flag is cleared on every assignment, even when the same manager is assigned again,
-		// so the next poll can add the web seed a second time.
-		set{ m_watchedTorrentWebseedAdded = false; m_watchedTorrent = value; }
+		// The flag is cleared only when another manager is assigned, so the web seed is added once.
+		set{ if(value != m_watchedTorrent) m_watchedTorrentWebseedAdded = false; m_watchedTorrent = value; }
 	}
 
 	/// <summary>
@@ -225,10 +224,11 @@ internal class MonoTorrentManager
 
 		try
 		{
-			// Both mappings use the listen port for the public and private sides. If either call
-			// throws, the catch below swallows it, so a mapping that already exists is not an
-			// error.
-			device.CreatePortMap(new Mapping (Protocol.Udp, m_patchClientPreferences.P2PListenPort, m_patchClientPreferences.P2PListenPort));
+			// Both mappings use the listen port for the public and private sides. If a call throws,
+			// the catch swallows it, so a mapping that already exists is not an error; a UDP
+			// mapping left from an earlier run does not keep the TCP mapping from being made.
+			try { device.CreatePortMap(new Mapping (Protocol.Udp, m_patchClientPreferences.P2PListenPort, m_patchClientPreferences.P2PListenPort)); }
+			catch (MappingException) { }
 			device.CreatePortMap(new Mapping (Protocol.Tcp, m_patchClientPreferences.P2PListenPort, m_patchClientPreferences.P2PListenPort));
 			UnityEngine.Debug.Log(string.Format ("Create Port Mapping: public={0}, private={1}", m_patchClientPreferences.P2PListenPort, m_patchClientPreferences.P2PListenPort));
 			
@@ -387,7 +387,7 @@ internal class MonoTorrentManager
 	void AddWebSeedToWatchedTorrent()
 	{
 		// The flag is set before the file check, so a torrent with no files is never tried again.
-		// Only assigning WatchedTorrent clears the flag.
+		// Only assigning another WatchedTorrent clears the flag.
 		if(!m_watchedTorrentWebseedAdded)
 		{
 			m_watchedTorrentWebseedAdded = true;
@@ -460,6 +460,12 @@ internal class MonoTorrentManager
 			}
 		}
 		
+		// Stop the rediscovery timer and NAT discovery started by Start
+		m_uPnPTimer.Dispose();
+		NatUtility.StopDiscovery();
+		NatUtility.DeviceFound -= NatUtility_DeviceFound;
+		NatUtility.DeviceLost  -= NatUtility_DeviceLost;
+
 		// Save the DHT nodes so the next start can bootstrap quicker
 		if (m_torrentEngine != null && m_torrentEngine.DhtEngine != null)
 		{

@@ -321,6 +321,7 @@ class NetworkLogging : MonoBehaviour, LoggingClientInterface_client.IEvent, Logg
 
     protected void OnDestroy()
     {
+        Application.logMessageReceived -= LogCallbackThreaded;
         if (GameLoggingManager.NetworkLogging == this)
         {
             GameLoggingManager.NetworkLogging = null;

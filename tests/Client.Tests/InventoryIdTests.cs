@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
 using MongoDB.Bson;
 using Quavolia.SotA.Operations;
 using Xunit;
@@ -19,6 +22,15 @@ namespace Client.Tests
             Assert.InRange(DateTimeOffset.UtcNow.ToUnixTimeSeconds() - seconds, 0, 5);
             Assert.Equal(first.Id.Substring(8, 8), second.Id.Substring(8, 8));
             Assert.Equal(Convert.ToUInt32(first.Id.Substring(16), 16) + 1, Convert.ToUInt32(second.Id.Substring(16), 16));
+        }
+
+        [Fact]
+        public void IdsMadeOnTwoThreadsAtOnceAreAllDifferent()
+        {
+            Task<string[]>[] makers = Enumerable.Range(0, 2).Select(_ => Task.Run(() =>
+                Enumerable.Range(0, 100000).Select(i => InventoryId.GenerateNewId().Id).ToArray())).ToArray();
+
+            Assert.Equal(200000, new HashSet<string>(makers.SelectMany(t => t.Result)).Count);
         }
 
         [Fact]

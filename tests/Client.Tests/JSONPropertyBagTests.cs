@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using Quavolia.Common.Network;
 using Xunit;
 
@@ -13,6 +14,12 @@ namespace Client.Tests
             Red,
             Green,
             Blue
+        }
+
+        struct Point
+        {
+            public double x;
+            public string name;
         }
 
         [Fact]
@@ -94,6 +101,33 @@ namespace Client.Tests
             Assert.Equal(Color.Green, bag.GetValueAsEnum<Color>("n"));
             Assert.Equal(new DateTime(2020, 1, 1, 8, 0, 0, DateTimeKind.Utc), bag.GetValueAsDateTime("local"));
             Assert.Null(bag.GetValueAsJSONPropertyBag("z"));
+        }
+
+        [Fact]
+        public void TextNumbersReadTheSameOnACommaDecimalLocale()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                JSONPropertyBag bag = new JSONPropertyBag("{\"t\":\"2.5\"}");
+
+                Assert.Equal(2.5, bag.GetValueAsNumber("t"));
+                Assert.Equal(2.5f, bag.GetValueAsNullableSingle("t"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void DeserializeToFillsTheFieldsOfAStruct()
+        {
+            Point point = new JSONPropertyBag("{\"x\":1.5,\"name\":\"a\"}").DeserializeTo(new Point());
+
+            Assert.Equal(1.5, point.x);
+            Assert.Equal("a", point.name);
         }
 
         [Fact]

@@ -213,6 +213,9 @@ namespace Client.Tests
                 ExitGames.Logging.UnityLogger quiet = new ExitGames.Logging.UnityLogger();
                 quiet.IsWarnEnabled = false;
                 quiet.Warn("not sent");
+                PortDebug.Log(null);
+                PortDebug.LogWarning(null);
+                PortDebug.LogError(null);
                 PortDebug.Log("last");
                 run.UpdateUntil(() => run.Printed(run.Server, "Log: last"));
 

@@ -49,9 +49,7 @@ namespace ExitGames.Logging
             if (IsDebugEnabled)
             {
                 UnityEngine.Debug.Log(message);
-                // message.ToString() throws on a null message after the console write has already
-                // happened.
-                GameLoggingManager.LogEvent(message.ToString(), LogType.Log);
+                GameLoggingManager.LogEvent(Convert.ToString(message), LogType.Log);
             }
         }
 
@@ -64,8 +62,9 @@ namespace ExitGames.Logging
         {
             if (IsDebugEnabled)
             {
+                UnityEngine.Debug.Log(message);
                 UnityEngine.Debug.LogException(exception);
-                GameLoggingManager.LogEvent(exception.ToString(), LogType.Exception);
+                GameLoggingManager.LogEvent(message + " " + exception, LogType.Exception);
             }
         }
 
@@ -118,7 +117,7 @@ namespace ExitGames.Logging
             if (IsWarnEnabled)
             {
                 UnityEngine.Debug.LogWarning(message);
-                GameLoggingManager.LogEvent(message.ToString(), LogType.Warning);
+                GameLoggingManager.LogEvent(Convert.ToString(message), LogType.Warning);
             }
         }
 
@@ -131,8 +130,8 @@ namespace ExitGames.Logging
         {
             if (IsWarnEnabled)
             {
-                UnityEngine.Debug.LogException(exception);
-                GameLoggingManager.LogEvent(exception.ToString(), LogType.Exception);
+                UnityEngine.Debug.LogWarning(message + " " + exception);
+                GameLoggingManager.LogEvent(message + " " + exception, LogType.Warning);
             }
         }
 
@@ -173,7 +172,7 @@ namespace ExitGames.Logging
             if (IsErrorEnabled)
             {
                 UnityEngine.Debug.LogError(message);
-                GameLoggingManager.LogEvent(message.ToString(), LogType.Error);
+                GameLoggingManager.LogEvent(Convert.ToString(message), LogType.Error);
             }
         }
 

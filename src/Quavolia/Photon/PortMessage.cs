@@ -77,7 +77,9 @@ namespace Quavolia.Photon
                 throw new ArgumentException(string.Format("Unexpected Code '{0}'", OpResponse.OperationCode), "OpResponse");
 
             // Make sure the message structure is okay
-            this.OpCodeString = OpResponse.Parameters[PortMessage.OpCodeByteCode] as string;
+            object opCodeValue;
+            OpResponse.Parameters.TryGetValue(PortMessage.OpCodeByteCode, out opCodeValue);
+            this.OpCodeString = opCodeValue as string;
             if (this.OpCodeString == null)
                 throw new InvalidOperationException(
                     string.Format("OperationResponse is missing the expected string value at [{0}]", PortMessage.OpCodeByteCode));
@@ -101,7 +103,9 @@ namespace Quavolia.Photon
                 throw new ArgumentException(string.Format("Unexpected Code '{0}'", EventData.Code), "EventData");
 
             // Make sure the message structure is okay
-            this.OpCodeString = EventData.Parameters[PortMessage.OpCodeByteCode] as string;
+            object opCodeValue;
+            EventData.Parameters.TryGetValue(PortMessage.OpCodeByteCode, out opCodeValue);
+            this.OpCodeString = opCodeValue as string;
             if (this.OpCodeString == null)
                 throw new InvalidOperationException(
                     string.Format("EventData is missing the expected string value at [{0}]", PortMessage.OpCodeByteCode));

@@ -89,11 +89,10 @@ namespace Quavolia.Common.Network
         void ICollection<KeyValuePair<string, object>>.Add(KeyValuePair<string, object> item)
         { Add(item.Key, item.Value); }
         /// <summary>
-        /// == on object compares references, so an equal but separately boxed value does not match:
-        /// a stored 1.0 fails against another boxed 1.0.
+        /// Values are compared with Equals, so a stored 1.0 matches another boxed 1.0.
         /// </summary>
         bool ICollection<KeyValuePair<string, object>>.Contains(KeyValuePair<string, object> item)
-        { return m_properties.ContainsKey(item.Key) && this.GetValue(item.Key) == item.Value; }
+        { return m_properties.ContainsKey(item.Key) && object.Equals(this.GetValue(item.Key), item.Value); }
         void ICollection<KeyValuePair<string, object>>.CopyTo(KeyValuePair<string, object>[] array, int arrayIndex)
         {
             // There is no room check, so a short array throws partway after some entries are
@@ -125,10 +124,10 @@ namespace Quavolia.Common.Network
 
 		public static double ConvertObjectToNumber(object v)
 		{
-			// Null reads as 0. Strings use Double.Parse with the current culture and throw when
-			// not numeric, whereas TryGetValueAsDouble parses with the invariant culture.
+			// Null reads as 0. Strings use Double.Parse with the invariant culture, as
+			// TryGetValueAsDouble does, and throw when not numeric.
 			if (v == null) { return 0; }
-			else if (v is string) { return Double.Parse((string)v); }
+			else if (v is string) { return Double.Parse((string)v, CultureInfo.InvariantCulture); }
 			else if (v is double) { return (double)v; }
 			else { return System.Convert.ToDouble(v); }
 		}
@@ -1154,10 +1153,12 @@ namespace Quavolia.Common.Network
 		#region Transformers
 		/// <summary>
 		/// Copies only into public instance fields whose names match keys. A value whose type does
-		/// not fit the field makes SetValue throw.
+		/// not fit the field makes SetValue throw. A struct is filled in one boxed copy, which is
+		/// returned.
 		/// </summary>
 		public T DeserializeTo<T>(T Target)
 		{
+			object boxed = Target;
 			Type Binder = Target.GetType();
 
 			BindingFlags flags = BindingFlags.Public | BindingFlags.Instance;
@@ -1169,11 +1170,11 @@ namespace Quavolia.Common.Network
 				object v;
 				if (TryGetValue(f.Name, out v))
 				{
-					f.SetValue(Target, v);
+					f.SetValue(boxed, v);
 				}
 			}
 
-			return Target;
+			return (T)boxed;
 		}
 		#endregion
 
@@ -1201,8 +1202,8 @@ namespace Quavolia.Common.Network
 					foreach (PropertyInfo p in bindingproperties)
 					{
 						MethodInfo g = p.GetGetMethod();
-						// Properties without a public getter are skipped.
-						if (g != null)
+						// Properties without a public getter, and indexers, are skipped.
+						if (g != null && g.GetParameters().Length == 0)
 						{
 							bag[p.Name] = g.Invoke(obj, null);
 						}

@@ -96,9 +96,9 @@ namespace Quavolia.SotA.Operations
 
 		public static InventoryId GenerateNewId()
 		{
-			// This one shared builder is rewritten on each call, so concurrent calls could mix
-			// fields, even though the counter itself is incremented atomically.
-			var builder = _Builder;
+			// Each call fills its own copy of the shared builder, which holds the machine id, so
+			// concurrent calls cannot mix fields; the counter is incremented atomically.
+			var builder = new StringBuilder( _Builder.ToString() );
 			var timestamp = DateTimeToUnixTimestamp( DateTime.UtcNow );
 			InsertByteToBuffer( builder, 0, (byte)( timestamp >> 24 ) );
 			InsertByteToBuffer( builder, 2, (byte)( timestamp >> 16 ) );
